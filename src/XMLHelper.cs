@@ -285,7 +285,7 @@ namespace DataXmlHelper
 
         public void PrintDocument()
         {
-            var d = doc;
+            Console.WriteLine(ToString());
         }
 
         /// <summary>

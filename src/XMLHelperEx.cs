@@ -38,6 +38,7 @@ namespace DataXmlHelper
 
         public static void PrintDocument(this XElement element)
         {
+            Console.WriteLine(element);
         }
 
         /// <summary>
