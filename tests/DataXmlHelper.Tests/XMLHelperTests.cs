@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using System.Xml.Linq;
 using System.Runtime.InteropServices;
-using DataXmlHelper;
 using Xunit;
 
 namespace DataXmlHelper.Tests
