@@ -140,7 +140,6 @@ namespace DataXmlHelper
             node = ele;
 
             Type t = item.GetType();
-            Object o = Activator.CreateInstance(t);
             FieldInfo[] fieldInfo = t.GetFields();
 
             foreach (var field in fieldInfo)

@@ -21,6 +21,12 @@ namespace DataXmlHelper.Tests
             public byte[] cut;
         }
 
+        public class Sized
+        {
+            public int size;
+            public Sized(int size) { this.size = size; }
+        }
+
         [Fact]
         public void BuildsDocumentWithCursor()
         {
@@ -48,6 +54,9 @@ namespace DataXmlHelper.Tests
             XElement item = xml.GetRootElement().Element("ITEM");
             Assert.Equal("5", item.Attribute("number").Value);
             Assert.Null(item.Attribute("text"));
+
+            xml.BeginNode("SIZED", new Sized(3));
+            Assert.Equal("3", item.Element("SIZED").Attribute("size").Value);
         }
 
         [Fact]
