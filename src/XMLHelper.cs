@@ -92,6 +92,7 @@ namespace DataXmlHelper
                     
                     ms.Close();
                 }
+                node = doc.Root;
             }
             catch (Exception e)
             {
@@ -112,6 +113,7 @@ namespace DataXmlHelper
                 MemoryStream ms = new MemoryStream(buf);
 
                 doc = XDocument.Load(ms);
+                node = doc.Root;
 
                 ms.Close();
             }
