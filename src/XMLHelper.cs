@@ -48,7 +48,6 @@ namespace DataXmlHelper
                     var test = Encoding.UTF8.GetString(data, index, data.Length - index);
                     string strnew="";
 
-                    int n = test.IndexOf("?>");
                     string nn = test.Substring(test.IndexOf("?>")+5);
 
                     // The root name is taken up to the first space, so the root must carry at
@@ -94,7 +93,7 @@ namespace DataXmlHelper
                 }
                 node = doc.Root;
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
@@ -117,7 +116,7 @@ namespace DataXmlHelper
 
                 ms.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
@@ -257,7 +256,7 @@ namespace DataXmlHelper
                 ms.Close();
                 return buf;
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             return null;
