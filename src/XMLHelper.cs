@@ -45,30 +45,30 @@ namespace DataXmlHelper
                 if (IsExtra)
                 {
 
-                    var test = Encoding.UTF8.GetString(data, index, data.Length - index);
-                    string strnew="";
+                    var text = Encoding.UTF8.GetString(data, index, data.Length - index);
+                    string xml="";
 
-                    string nn = test.Substring(test.IndexOf("?>")+5);
+                    string fromRoot = text.Substring(text.IndexOf("?>")+5);
 
                     // The root name is taken up to the first space, so the root must carry at
                     // least one attribute. The result is turned into a closing-tag suffix, e.g.
                     // "ROOT>".
-                    string name = nn.Substring(0, nn.IndexOf(" ")) + ">";
-                    int n1 = test.LastIndexOf(name);
-                    if (n1 > 0)
+                    string closingTag = fromRoot.Substring(0, fromRoot.IndexOf(" ")) + ">";
+                    int closeIndex = text.LastIndexOf(closingTag);
+                    if (closeIndex > 0)
                     {
-                        strnew=test.Substring(0, n1 + name.Length);
+                        xml=text.Substring(0, closeIndex + closingTag.Length);
                     }
                     else
                     {
                         // If no closing tag is found, the text is assumed to end at the first
                         // "/>", meaning a self-closing root. The "+1+1" keeps both characters of
                         // "/>".
-                        int n3 = test.IndexOf("/>") + 1+1;
-                        strnew = test.Substring(0, n3);
+                        int end = text.IndexOf("/>") + 1+1;
+                        xml = text.Substring(0, end);
                     }
 
-                    byte[] buf = Encoding.UTF8.GetBytes(strnew);
+                    byte[] buf = Encoding.UTF8.GetBytes(xml);
                     MemoryStream ms = new MemoryStream(buf);
                     
                     doc = XDocument.Load(ms);
@@ -167,8 +167,8 @@ namespace DataXmlHelper
         {
             try
             {
-                Type test = value.GetType();
-                if(test.Name == "Byte[]")
+                Type type = value.GetType();
+                if(type.Name == "Byte[]")
                 {
                     var temp = (byte[])value;
                     var hexValueString = new StringBuilder();
@@ -207,8 +207,8 @@ namespace DataXmlHelper
         public bool SetAttributeEx(string name, dynamic value)
         {
 
-            Type test = value.GetType();
-            if (test.Name == "Byte[]")
+            Type type = value.GetType();
+            if (type.Name == "Byte[]")
             {
                 var temp = (byte[])value;
                 var hexValueString = new StringBuilder();
@@ -218,7 +218,7 @@ namespace DataXmlHelper
                 }
                 node.SetAttributeValue(name, hexValueString.ToString());
             }
-            else if (test.Name == "String")
+            else if (type.Name == "String")
             {
                 string temp = value.ToString();
                 if (temp.Contains("\0") || temp.Contains("\a") || temp.Contains("\b") ||
