@@ -62,9 +62,8 @@ namespace DataXmlHelper
                     else
                     {
                         // If no closing tag is found, the text is assumed to end at the first
-                        // "/>", meaning a self-closing root. The "+1+1" keeps both characters of
-                        // "/>".
-                        int end = text.IndexOf("/>") + 1+1;
+                        // "/>", meaning a self-closing root, and keeps both of its characters.
+                        int end = text.IndexOf("/>") + "/>".Length;
                         xml = text.Substring(0, end);
                     }
 

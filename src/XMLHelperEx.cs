@@ -61,7 +61,7 @@ namespace DataXmlHelper
                     info = mytype.GetField(attr.Name.LocalName);
                     if (info == null)
                         continue;
-                    if (info.FieldType.IsArray == true)
+                    if (info.FieldType.IsArray)
                     {
                         // A field named "oid" is read as 20 hex digits into 10 bytes, e.g.
                         // "0A0B..." gives 0x0A, 0x0B, and so on. Shorter text throws and the field
@@ -97,8 +97,8 @@ namespace DataXmlHelper
                                         // The UTF-8 text is truncated or zero-padded to exactly
                                         // SizeConst bytes. For example, "abc" with SizeConst 8
                                         // gives 61 62 63 followed by five zero bytes.
-                                        int iCopy = inbuf.Length < mas[0].SizeConst ? inbuf.Length : (int)mas[0].SizeConst;
-                                        Array.Copy(Encoding.UTF8.GetBytes(attr.Value), outbuf, iCopy);
+                                        int iCopy = inbuf.Length < mas[0].SizeConst ? inbuf.Length : mas[0].SizeConst;
+                                        Array.Copy(inbuf, outbuf, iCopy);
                                         info.SetValue(ret, outbuf);
                                       }
                                     catch (FormatException)
