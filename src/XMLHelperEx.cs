@@ -22,8 +22,7 @@ namespace DataXmlHelper
             object ovalue = defaultValue;
             try
             {
-                XAttribute attr;
-                attr = element.Attribute(name);
+                XAttribute attr = element.Attribute(name);
                 if (attr != null)
                 {
                     ovalue = attr.Value;
@@ -56,9 +55,7 @@ namespace DataXmlHelper
             {
                 try
                 {
-                    FieldInfo info;
-
-                    info = mytype.GetField(attr.Name.LocalName);
+                    FieldInfo info = mytype.GetField(attr.Name.LocalName);
                     if (info == null)
                         continue;
                     if (info.FieldType.IsArray)
